@@ -1,0 +1,9 @@
+using System.Data.Entity;
+
+namespace Ralrolio.Core.Infraestructure.Data
+{
+    public interface IDbSetProvider
+    {
+        void OnModelCreating(DbModelBuilder modelBuilder);
+    }
+}
