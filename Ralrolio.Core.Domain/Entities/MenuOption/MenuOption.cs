@@ -1,0 +1,6 @@
+namespace Ralrolio.Core.Domain.Entities.MenuOption
+{
+    public class MenuOption : Entity
+    {
+    }
+}

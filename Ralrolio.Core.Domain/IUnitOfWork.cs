@@ -1,0 +1,9 @@
+namespace Ralrolio.Core.Domain
+{
+    public interface IUnitOfWork
+    {
+        void SubmitChanges();
+
+        void AutoDetectChangesValidate(bool enabled);
+    }
+}
