@@ -15,12 +15,13 @@ namespace Ralrolio.Example.Data
     {
         public static string ConnectionString(string path)
         {
-            return "Data Source=" + path + ";foreign keys=True";
+            // FailIfMissing keeps a missing file missing, so ValidateDatabase can report it.
+            return "Data Source=" + path + ";foreign keys=True;FailIfMissing=True";
         }
 
         public static void Create(string path)
         {
-            using (var connection = new SQLiteConnection(ConnectionString(path)))
+            using (var connection = new SQLiteConnection("Data Source=" + path))
             {
                 connection.Open();
                 using (var command = connection.CreateCommand())
