@@ -89,9 +89,7 @@ namespace Ralrolio.Core.Infraestructure.Data.Extensions
 
                         if (typeForInclude != null)
                         {
-                            // The returned query is discarded at this call, so only the includes
-                            // made at the top level reach the result.
-                            IncludeAllInternal(query, typeForInclude, stringBuilder.ToString());
+                            query = IncludeAllInternal(query, typeForInclude, stringBuilder.ToString());
                         }
 
 
