@@ -41,6 +41,10 @@ namespace Ralrolio.Core.Infraestructure.Data
                 {
                     SaveAudits();
                 }
+                else
+                {
+                    SaveAuditsDeleteRegisterObligatory();
+                }
                 SaveChanges();
             }
             catch (DbUpdateConcurrencyException e)

@@ -49,6 +49,30 @@ namespace Ralrolio.Core.Infraestructure.Data.Tests
         }
 
         [Fact]
+        public void SubmitChanges_WithAuditDisabled_AuditsOnlyDeletionsOfTypesNotExcluded()
+        {
+            VariablesAccesibles.TablasNoExcluidas = new List<string> { "Country" };
+            try
+            {
+                using (var db = new TestDatabase())
+                using (ExampleContext context = db.NewContext())
+                {
+                    Country spain = TestDatabase.NewCountry(1, "Spain");
+                    context.Countries.Add(spain);
+                    context.SubmitChanges();
+                    context.MarkAsDeleted(spain);
+                    context.SubmitChanges();
+
+                    Assert.Equal(new[] { "DELETE Spain" }, context.Audits.ToList().Select(a => a.ActionName + " " + a.TypeFullName));
+                }
+            }
+            finally
+            {
+                VariablesAccesibles.TablasNoExcluidas = new List<string>();
+            }
+        }
+
+        [Fact]
         public void SubmitChanges_FailedSave_ThrowsInfraestructureDataExceptionNamingTheEntity()
         {
             using (var db = new TestDatabase())

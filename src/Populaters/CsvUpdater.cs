@@ -54,13 +54,13 @@ namespace Ralrolio.Core.Infraestructure.Data.Populaters
         }
 
         /// <summary>
-        /// AddOrUpdate matches rows by their key; any failure in SaveChanges is swallowed and the
+        /// AddOrUpdate matches rows by Identifier; any failure in SaveChanges is swallowed and the
         /// update is skipped without a sign.
         /// </summary>
         public virtual void Update<TContext>(TContext context) where TContext : DbContext
         {
             foreach (T item in EntityFramework.Utilities.Seeder.Seeder.GetEntitiesFromStream(GetStream(), CustomMappings(context)))
-                context.Set<T>().AddOrUpdate(item);
+                context.Set<T>().AddOrUpdate(Identifier, item);
 
             try
             {
