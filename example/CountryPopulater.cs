@@ -1,7 +1,6 @@
 using EntityFramework.Utilities.Seeder;
 using Ralrolio.Core.Infraestructure.Data.Populaters;
 using System;
-using System.Data.Entity;
 using System.Linq.Expressions;
 
 namespace Ralrolio.Example.Data

@@ -1,4 +1,5 @@
 using Mehdime.Entity;
+using Ralrolio.Core.Domain.Entities.Audit;
 using Ralrolio.Core.Infraestructure.CrossCutting;
 using Ralrolio.Core.Infraestructure.CrossCutting.Unity;
 using Ralrolio.Core.Infraestructure.Data;
@@ -57,7 +58,7 @@ namespace Ralrolio.Example.Data
                 {
                     Console.WriteLine("Scoped city {0}: {1}, {2}", city.Id, city.Name, city.Country.Name);
                 }
-                Console.WriteLine("Audit rows: {0}", locator.Get<ExampleContext>().Audits.Count());
+                Console.WriteLine("Audit rows: {0}", locator.Get<EFUnitWork>().Set<Audit>().Count());
             }
         }
     }

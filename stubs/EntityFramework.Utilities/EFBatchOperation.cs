@@ -24,7 +24,7 @@ namespace EntityFramework.Utilities
     {
         private readonly TContext context;
         private readonly IDbSet<T> set;
-        private Expression<Func<T, bool>> predicate = x => true;
+        private Expression<Func<T, bool>> predicate;
 
         internal EFBatchOperation(TContext context, IDbSet<T> set)
         {
