@@ -25,21 +25,25 @@ namespace EntityFramework.Utilities.Seeder
             {
                 csv.Read();
                 csv.ReadHeader();
+                var columns = csv.HeaderRecord.Select(column => new
+                {
+                    Name = column,
+                    Mapping = mappings.FirstOrDefault(m => m.CsvColumnName == column),
+                    Property = typeof(T).GetProperty(column)
+                }).ToList();
                 while (csv.Read())
                 {
                     T entity = (T)Activator.CreateInstance(typeof(T), true);
-                    foreach (string column in csv.HeaderRecord)
+                    foreach (var column in columns)
                     {
-                        string cell = csv.GetField(column);
-                        CsvColumnMapping<T> mapping = mappings.FirstOrDefault(m => m.CsvColumnName == column);
-                        PropertyInfo property = typeof(T).GetProperty(column);
-                        if (mapping != null)
+                        string cell = csv.GetField(column.Name);
+                        if (column.Mapping != null)
                         {
-                            mapping.Action(entity, cell);
+                            column.Mapping.Action(entity, cell);
                         }
-                        else if (property != null && property.GetSetMethod() != null)
+                        else if (column.Property != null && column.Property.GetSetMethod() != null)
                         {
-                            property.SetValue(entity, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(cell));
+                            column.Property.SetValue(entity, TypeDescriptor.GetConverter(column.Property.PropertyType).ConvertFromInvariantString(cell));
                         }
                     }
                     entities.Add(entity);
