@@ -26,6 +26,8 @@ namespace Ralrolio.Example.Data
 
         public int CountryId { get; set; }
 
+        public byte[] CoatOfArms { get; set; }
+
         public virtual Country Country { get; set; }
 
         public override string ToString()

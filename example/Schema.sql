@@ -7,7 +7,8 @@ CREATE TABLE "Cities" (
     "Id" INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,
     "Name" nvarchar,
     "Version" int NOT NULL,
-    "CountryId" int NOT NULL REFERENCES "Countries" ("Id")
+    "CountryId" int NOT NULL REFERENCES "Countries" ("Id"),
+    "CoatOfArms" blob
 );
 
 CREATE TABLE "Audits" (

@@ -21,6 +21,8 @@ namespace Ralrolio.Core.Infraestructure.Data
     {
         private static readonly ILogger log = LoggerManager.GetLogger<EFUnitWork>();
 
+        private readonly IList<KeyValuePair<Domain.Entities.Audit.Audit, Entity>> insertAudits = new List<KeyValuePair<Domain.Entities.Audit.Audit, Entity>>();
+
         public EFUnitWork(string nameOrConnectionString)
             : base(nameOrConnectionString)
         {
@@ -30,8 +32,8 @@ namespace Ralrolio.Core.Infraestructure.Data
 
         /// <summary>
         /// Audits are added to the context before SaveChanges so they are written in the same save
-        /// as the changes they describe; if the save fails, the audit rows stay tracked as Added
-        /// too.
+        /// as the changes they describe; if the save fails, they are detached again, so a retry
+        /// does not write them twice.
         /// </summary>
         public virtual void SubmitChanges()
         {
@@ -46,6 +48,14 @@ namespace Ralrolio.Core.Infraestructure.Data
                     SaveAuditsDeleteRegisterObligatory();
                 }
                 SaveChanges();
+                // Keys the database generates are known only after the save, so the INSERT audits
+                // take them now and are saved again.
+                if (insertAudits.Any())
+                {
+                    foreach (var insertAudit in insertAudits)
+                        Entry(insertAudit.Key).Property(x => x.EntityId).CurrentValue = insertAudit.Value.Id;
+                    SaveChanges();
+                }
             }
             catch (DbUpdateConcurrencyException e)
             {
@@ -74,6 +84,12 @@ namespace Ralrolio.Core.Infraestructure.Data
                 // handler above do not pass through it.
                 LoggerManager.GetLogger<IUnitOfWork>().Fatal(e.Message, e);
                 throw;
+            }
+            finally
+            {
+                insertAudits.Clear();
+                foreach (var entry in ChangeTracker.Entries<Domain.Entities.Audit.Audit>().Where(x => x.State == System.Data.Entity.EntityState.Added).ToList())
+                    entry.State = System.Data.Entity.EntityState.Detached;
             }
         }
        
@@ -155,9 +171,9 @@ namespace Ralrolio.Core.Infraestructure.Data
         /// </summary>
         public void RollbackChanges()
         {
-            // Marks every tracked entry Unchanged. Added entities stay tracked, and modified
-            // values are not restored to their originals.
-            ChangeTracker.Entries().ToList().ForEach(entry => entry.State = System.Data.Entity.EntityState.Unchanged);
+            // Added entities are detached; every other entry is marked Unchanged, which also
+            // restores modified values to their originals.
+            ChangeTracker.Entries().ToList().ForEach(entry => entry.State = entry.State == System.Data.Entity.EntityState.Added ? System.Data.Entity.EntityState.Detached : System.Data.Entity.EntityState.Unchanged);
         }
 
         /// <summary>
@@ -347,6 +363,7 @@ namespace Ralrolio.Core.Infraestructure.Data
                                 case System.Data.Entity.EntityState.Added:
                                     auditAdd.Action = AuditAction.Add;
                                     auditAdd.ActionName = "INSERT";
+                                    insertAudits.Add(new KeyValuePair<Domain.Entities.Audit.Audit, Entity>(auditAdd, entity));
                                     break;
 
                                 case System.Data.Entity.EntityState.Modified:

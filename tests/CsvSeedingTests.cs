@@ -1,4 +1,5 @@
 using Ralrolio.Example.Data;
+using System.Data.Entity.Infrastructure;
 using System.Linq;
 using Xunit;
 
@@ -57,6 +58,8 @@ namespace Ralrolio.Core.Infraestructure.Data.Tests
                 using (ExampleContext context = db.NewContext())
                 {
                     new CountryUpdater().Update(context);
+                    context.Cities.Add(new City { Name = "Nowhere", CountryId = 99, Version = 1 });
+                    Assert.Throws<DbUpdateException>(() => new CountryUpdater().Update(context));
                 }
                 Assert.Equal(new[] { "1 Spain", "2 French Republic", "3 Italian Republic" }, Countries(db));
             }

@@ -73,6 +73,34 @@ namespace Ralrolio.Core.Infraestructure.Data.Tests
         }
 
         [Fact]
+        public void SubmitChanges_RetriedAfterAFailedSave_AuditsEachInsertOnceWithTheGeneratedKey()
+        {
+            VariablesAccesibles.AuditIsEnabled = true;
+            try
+            {
+                using (var db = new TestDatabase())
+                using (ExampleContext context = db.NewContext())
+                {
+                    City madrid = new City { Name = "Madrid", CountryId = 99, Version = 1 };
+                    context.Countries.Add(TestDatabase.NewCountry(5, "Spain"));
+                    context.Cities.Add(madrid);
+                    Assert.Throws<InfraestructureDataException>(() => context.SubmitChanges());
+
+                    madrid.CountryId = 5;
+                    context.SubmitChanges();
+
+                    var audits = context.Audits.AsNoTracking().OrderBy(a => a.TypeName).ToList();
+                    Assert.Equal(new[] { "City " + madrid.Id, "Country 5" }, audits.Select(a => a.TypeName + " " + a.EntityId));
+                    Assert.NotEqual(0, madrid.Id);
+                }
+            }
+            finally
+            {
+                VariablesAccesibles.AuditIsEnabled = false;
+            }
+        }
+
+        [Fact]
         public void SubmitChanges_FailedSave_ThrowsInfraestructureDataExceptionNamingTheEntity()
         {
             using (var db = new TestDatabase())
@@ -139,9 +167,12 @@ namespace Ralrolio.Core.Infraestructure.Data.Tests
                 {
                     City city = context.Cities.Find(id);
                     city.Name = "Changed";
+                    City added = context.Cities.Add(new City { Name = "Toledo", CountryId = 1, Version = 1 });
                     context.RollbackChanges();
                     context.SubmitChanges();
                     Assert.Equal("Madrid", context.ExecuteQuery<string>("SELECT Name FROM Cities WHERE Id = {0}", id).Single());
+                    Assert.Equal("Madrid", city.Name);
+                    Assert.Equal(EntityState.Detached, context.Entry(added).State);
 
                     context.AutoDetectChangesValidate(false);
                     Assert.False(context.Configuration.AutoDetectChangesEnabled || context.Configuration.ValidateOnSaveEnabled);

@@ -32,8 +32,8 @@ namespace Ralrolio.Core.Infraestructure.Data.Extensions
         }
 
         /// <summary>
-        /// Every writable reference or collection property is included recursively, building dotted
-        /// paths such as "Customer.Orders".
+        /// Every writable reference or collection property, but not arrays, which are never
+        /// navigations, is included recursively, building dotted paths such as "Customer.Orders".
         /// </summary>
         public static IQueryable<T> IncludeAll<T>(this IQueryable<T> query) where T : class
         {
@@ -48,7 +48,7 @@ namespace Ralrolio.Core.Infraestructure.Data.Extensions
             {
                 var propertyType = property.PropertyType;
                 // 3.1 - If a property is a class is necessary go deep and inside his properties for include his jobs 
-                if (!propertyType.IsValueType && propertyType != typeof(String) && property.CanWrite)
+                if (!propertyType.IsValueType && propertyType != typeof(String) && !propertyType.IsArray && property.CanWrite)
                 {
                     StringBuilder stringBuilder = new StringBuilder();
                     if (!String.IsNullOrEmpty(propertyOtherNivel))

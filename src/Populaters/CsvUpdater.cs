@@ -54,22 +54,14 @@ namespace Ralrolio.Core.Infraestructure.Data.Populaters
         }
 
         /// <summary>
-        /// AddOrUpdate matches rows by Identifier; any failure in SaveChanges is swallowed and the
-        /// update is skipped without a sign.
+        /// AddOrUpdate matches rows by Identifier; a failure in SaveChanges reaches the caller.
         /// </summary>
         public virtual void Update<TContext>(TContext context) where TContext : DbContext
         {
             foreach (T item in EntityFramework.Utilities.Seeder.Seeder.GetEntitiesFromStream(GetStream(), CustomMappings(context)))
                 context.Set<T>().AddOrUpdate(Identifier, item);
 
-            try
-            {
-                context.SaveChanges();
-            }
-            catch (Exception)
-            {
-                // continue
-            }
+            context.SaveChanges();
         }
         
         /// <summary>
