@@ -40,26 +40,26 @@ namespace Ralrolio.Core.Infraestructure.Data.Extensions
             return IncludeAllInternal(query, typeof(T));
         }
 
-        private static IQueryable<T> IncludeAllInternal<T>(IQueryable<T> query, Type type, string propertyOtherNivel = null) where T : class
+        private static IQueryable<T> IncludeAllInternal<T>(IQueryable<T> query, Type type, string parentPath = null) where T : class
         {
             var properties = type.GetProperties().ToList();
-            // 3 - Iterate each property of the object to get his inner elements recursively. 
+            // Iterate each property of the object to get his inner elements recursively. 
             foreach (var property in properties)
             {
                 var propertyType = property.PropertyType;
-                // 3.1 - If a property is a class is necessary go deep and inside his properties for include his jobs 
+                // If a property is a class is necessary go deep and inside his properties for include them 
                 if (!propertyType.IsValueType && propertyType != typeof(String) && !propertyType.IsArray && property.CanWrite)
                 {
                     StringBuilder stringBuilder = new StringBuilder();
-                    if (!String.IsNullOrEmpty(propertyOtherNivel))
+                    if (!String.IsNullOrEmpty(parentPath))
                     {
-                        stringBuilder.Append(propertyOtherNivel);
+                        stringBuilder.Append(parentPath);
                         stringBuilder.Append(Type.Delimiter);
                     }
                     stringBuilder.Append(property.Name);
                     // Avoid cycles
-                    if (String.IsNullOrEmpty(propertyOtherNivel) == true ||
-                        propertyOtherNivel.Split('.').Any(x => x == property.Name) == false)
+                    if (String.IsNullOrEmpty(parentPath) == true ||
+                        parentPath.Split('.').Any(x => x == property.Name) == false)
                     {
                         query = query.Include(stringBuilder.ToString());
 
@@ -73,8 +73,7 @@ namespace Ralrolio.Core.Infraestructure.Data.Extensions
                             // other collection types give no match and are not descended into.
                             var text = propertyType.FullName.Split(',')[0];
                             var search = "System.Collections.Generic.IList`1[[";
-                            var replaceText = text.Replace(search, "");
-                            var fullName = replaceText;
+                            var fullName = text.Replace(search, "");
 
                             // Only types from the assembly that declares T are searched, so
                             // navigation types from other assemblies are included but not
