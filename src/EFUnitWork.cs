@@ -195,7 +195,7 @@ namespace Ralrolio.Core.Infraestructure.Data
             string connectionString = ObjectContext.Connection.ConnectionString;
 
             // Takes the text after "provider connection string=" (27 characters) plus one more,
-            // and line 144 drops the last two characters; this assumes the provider part is
+            // and the next line drops the last two characters; this assumes the provider part is
             // wrapped in quotes and comes last in an entity connection string.
             connectionString = connectionString.Substring(connectionString.IndexOf("provider connection string=") + 28);
             connectionString = connectionString.Substring(0, connectionString.Length - 2);
