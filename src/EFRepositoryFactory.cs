@@ -36,8 +36,7 @@ namespace Ralrolio.Core.Infraestructure.Data
 
         public virtual IRepository<TEntity> GetRepository<TEntity>() where TEntity : Entity
         {
-            IRepository<TEntity> repository = new EFRepository<TEntity>(unitOfWork);
-            return repository;
+            return new EFRepository<TEntity>(unitOfWork);
         }
 
         public TEntity GetById<TEntity>(int id) where TEntity : Entity
